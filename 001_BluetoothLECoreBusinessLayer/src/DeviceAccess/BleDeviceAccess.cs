@@ -27,7 +27,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="commandProcessor">Processor that sends the commands</param>
         /// <param name="commandPersistence">Store for the command values</param>
         /// <param name="bleAdapter">BLE adapter</param>
-        public BleDeviceAccess(ICommandProcessor commandProcessor,  ICommandPersistence commandPersistence, IBleAdapter bleAdapter)
+        public BleDeviceAccess(ICommandProcessor commandProcessor,  ICommandPersistence commandPersistence, IBleAdapter bleAdapter, IBlePairingManager pairingManager)
         {
             // Every send method here builds one Command and hands it to this processor. Some
             // methods also record the value in the persistence store so the chosen setting can be
@@ -35,7 +35,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
             _commandProcessor = commandProcessor;
             _commandPersistence = commandPersistence;
             _bleAdapter = bleAdapter;
-           
+            _pairingManager = pairingManager;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <returns>Pairing result</returns>
         public Task<EnumBlePairingStatus> Pair()
         {
-            return null;
+            return _pairingManager.Pair();
         }
 
         /// <summary>

@@ -560,7 +560,7 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
 
             // The median for the slice uses windless values when there are any, and falls back to
             // windnoise otherwise. The result goes into the MeanN field for the current slice.
-            if (windNoiseLevels.Count > 0)
+            if (windNoiseLevels?.Count > 0)
             {
                 noiseLevels = windNoiseLevels.Select(int.Parse).ToList();
             }
@@ -580,7 +580,7 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
 
             // The daily average prefers the windless levels for the day, and only uses windnoise
             // when there have been no windless values at all today.
-            if (windlessNoise.Count > 0)
+            if (windlessNoise?.Count > 0)
             {
                 if (null != windlessNoise && windlessNoise.Count > 0)
                 {

@@ -40,9 +40,9 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
 
         public void StopAlarm()
         {
-            // Intent filtering ignores extras but does compare actions, so this action-less intent
-            // only matches a pending intent that was also created without an action.
-            Intent intent = new Intent((Context)AppData.Context, typeof(BleBroadcastReceiver));
+            // Intent filtering ignores extras but does compare actions, so the intent carries the
+            // action StartAlarm is given for reconnection polling.
+            Intent intent = new Intent((Context)AppData.Context, typeof(BleBroadcastReceiver)).SetAction(CustomIntentActions.ReconnectionPolling.ToString());
             var pendingIntent = PendingIntent.GetBroadcast((Context)AppData.Context, 1, intent, PendingIntentFlags.CancelCurrent);
             AlarmManager alarm = (AlarmManager)((Context)AppData.Context).GetSystemService(Context.AlarmService);
             alarm.Cancel(pendingIntent);
@@ -53,7 +53,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
         {
             // The result depends only on whether a matching pending intent exists; NoCreate
             // returns null instead of creating one.
-            Intent intent = new Intent(CustomIntentActions.ActionStartSessionPhase.ToString());
+            Intent intent = new Intent((Context)AppData.Context, typeof(BleBroadcastReceiver)).SetAction(intentActions.ToString());
             var pendingIntent = PendingIntent.GetBroadcast((Context)AppData.Context, 1, intent, PendingIntentFlags.NoCreate);
             return pendingIntent != null;
         }

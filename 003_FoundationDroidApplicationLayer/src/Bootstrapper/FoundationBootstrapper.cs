@@ -102,6 +102,9 @@ namespace Foundation.Droid.ApplicationLayer.Bootstrapper
 
             //update the app build configuration
             foundationConfigurationManager.IsAlphaBuild = AppData.IsAlphaBuild;
+
+            //store the installed version, so the next start can tell an update from a plain start
+            foundationConfigurationManager.AppVersion = applicationUtilsBase.GetAppMajorMinorPatchVersion();
         }
 
         /// <summary>

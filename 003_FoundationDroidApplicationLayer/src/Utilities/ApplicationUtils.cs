@@ -25,7 +25,7 @@ namespace Foundation.Droid.ApplicationLayer.Utilities
 
         public override string GetDeviceName()
         {
-            return $"{global::Android.OS.Build.Manufacturer} {global::Android.OS.Build.Model}";
+            return $"{(global::Android.OS.Build.Manufacturer)} {(global::Android.OS.Build.Model)}";
         }
 
         public override string GetAppMajorMinorPatchVersion()

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using Foundation.Core.BusinessLayer.Configuration;
+
+namespace Foundation.Core.BusinessLayer.Manager
+{
+    /// <summary>
+    /// App language handling.
+    /// </summary>
+    public interface ILocalizationManager
+    {
+        Dictionary<string, EnumLanguage> SupportedLanguages { get; }
+
+        void InitLanguage(EnumLanguage initLanguage = EnumLanguage.English);
+
+        void UpdateLanguage(EnumLanguage enumLanguage, object context = null);
+
+        EnumLanguage GetLanguage(string locale);
+
+        string Localize(string key);
+
+        string GetLanguageCode(EnumLanguage enumLanguage);
+
+        Dictionary<string, EnumLanguage> GetSupportedLanguages();
+    }
+}

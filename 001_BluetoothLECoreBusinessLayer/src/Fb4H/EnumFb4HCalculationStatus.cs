@@ -1,0 +1,8 @@
+namespace BluetoothLE.Core.BusinessLayer.Fb4H
+{
+    public enum EnumFb4HCalculationStatus
+    {
+        Success,
+        Failure
+    }
+}

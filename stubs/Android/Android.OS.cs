@@ -1,0 +1,94 @@
+// Stand-in for Mono.Android's Android.OS: build values, clock, handler, power manager and external storage of the stand-in host.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.Host;
+
+namespace Android.OS
+{
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        M = 23
+    }
+
+    /// <summary>Values of the device build.</summary>
+    public static class Build
+    {
+        public static string Manufacturer => "StandIn";
+
+        public static string Model => "Host";
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)AndroidHost.SdkInt;
+
+            public static string Release => (AndroidHost.SdkInt - 20).ToString();
+        }
+    }
+
+    public static class SystemClock
+    {
+        /// <summary>Milliseconds of the host's clock, the one alarms use.</summary>
+        public static long ElapsedRealtime() => AndroidHost.ElapsedRealtime;
+    }
+
+    /// <summary>Runs actions later on the main thread.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        /// <summary>Runs the action once on the main thread after delayMillis; Dispose does not stop it.</summary>
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => MainThread.Post(action));
+            return true;
+        }
+    }
+
+    /// <summary>A key-value bundle (only passed along here).</summary>
+    public class Bundle : Java.Lang.Object
+    {
+    }
+
+    public enum WakeLockFlags
+    {
+        Full = 26
+    }
+
+    /// <summary>Hands out wake locks.</summary>
+    public class PowerManager : Java.Lang.Object
+    {
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
+
+        /// <summary>A reference-counted wake lock.</summary>
+        public class WakeLock : Java.Lang.Object
+        {
+            private int _count;
+
+            public bool IsHeld => _count > 0;
+
+            public void Acquire()
+            {
+                _count++;
+                AndroidHost.WakeLocksAcquired++;
+            }
+
+            public void Release()
+            {
+                if (_count == 0)
+                {
+                    throw new InvalidOperationException("WakeLock under-locked");
+                }
+                _count--;
+            }
+        }
+    }
+
+    /// <summary>Storage directories; external storage lies under AndroidHost.ExternalStorageRoot.</summary>
+    public static class Environment
+    {
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+        {
+            return new Java.IO.File(Path.Combine(AndroidHost.ExternalStorageRoot, type));
+        }
+    }
+}
