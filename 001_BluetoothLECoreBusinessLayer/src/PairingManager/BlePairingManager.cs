@@ -25,7 +25,6 @@ namespace BluetoothLE.Core.BusinessLayer.PairingManager
     {
         private const string LogTag = "BlePairingManager";
         private const int ConnectionTimeout = 5000;
-        private const string FirmwareRevisionUuid = "00002A26-0000-1000-8000-00805F9B34FB";
         private const string EarUuid = "8B8246C8-0F0C-40BB-B422-3770FA72A864";
         private readonly IBleAdapter _bleAdapter;
         private readonly IBleAnswerParser _bleAnswerParser;
@@ -90,16 +89,15 @@ namespace BluetoothLE.Core.BusinessLayer.PairingManager
                         return EnumBlePairingStatus.AndroidConnectionSocketNotCreated;
                     }
 
-                    // The firmware revision picks the service of the ear characteristic, as in
-                    // discovery; an instrument without a revision is not accepted.
-                    string firmwareRevision = await Read(device, "0000180A-0000-1000-8000-00805F9B34FB", FirmwareRevisionUuid);
-                    if (string.IsNullOrEmpty(firmwareRevision))
+                    // Firmware that only offers the older (V5) service lacks the one that control
+                    // commands, OBLE volume and config file use, so it fails validation.
+                    var hiService = await _bleAdapter.GetService(device, Services.TaltalinHi);
+                    if (null == hiService)
                     {
                         return EnumBlePairingStatus.FirmwareValidationFailed;
                     }
-                    var hiService = firmwareRevision.StartsWith("6.") || firmwareRevision.StartsWith("7.")
-                        ? HiInformation.TaltalinHiServiceV6 : HiInformation.TaltalinHiServiceV5;
-                    int earPosition = await Read(device, hiService, EarUuid);
+                    var earCharacteristic = await _bleAdapter.GetCharacteristic(hiService, EarUuid);
+                    int earPosition = _bleAnswerParser.Parse(EarUuid, await _bleAdapter.Read(earCharacteristic));
                     his[0 == earPosition ? EnumEarSide.Left : EnumEarSide.Right] = device;
                 }
 
@@ -169,13 +167,6 @@ namespace BluetoothLE.Core.BusinessLayer.PairingManager
             {
                 _configurationManager.AppMode = EnumAppMode.Acoustic;
             }
-        }
-
-        private async Task<dynamic> Read(IDevice hi, string serviceUuid, string characteristicUuid)
-        {
-            var service = await _bleAdapter.GetService(hi, serviceUuid);
-            var characteristic = await _bleAdapter.GetCharacteristic(service, characteristicUuid);
-            return _bleAnswerParser.Parse(characteristicUuid, await _bleAdapter.Read(characteristic));
         }
 
         private async Task CacheCharacteristic(IDevice hi, string serviceUuid, string characteristicUuid)
