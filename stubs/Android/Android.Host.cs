@@ -92,6 +92,10 @@ namespace Android.Host
             }
             PendingIntent.Clear();
             FilesRoot = filesRoot;
+            // Xamarin.Android maps SpecialFolder.Personal to the app's files folder; .NET on Linux maps
+            // it to $HOME/Documents (empty when missing), so the host points it under filesRoot.
+            System.Environment.SetEnvironmentVariable("HOME", filesRoot);
+            Directory.CreateDirectory(Path.Combine(filesRoot, "Documents"));
             ExternalStorageRoot = Path.Combine(filesRoot, "external");
             SdkInt = 33;
             NetworkConnected = true;

@@ -1,0 +1,29 @@
+using System.IO;
+using Foundation.Core.BusinessLayer.Configuration;
+using Foundation.Core.BusinessLayer.DBManager;
+using Xunit;
+
+namespace HearingRemote.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void OnCreateStartsBothLayersAndTellsAFreshInstallFromASecondLaunch()
+        {
+            using (var app = new AppHarness())
+            {
+                Assert.Equal(Path.Combine(app.Root, "Documents", "RRC_DB.db"), AppData.DbPath);
+                Assert.Equal(EnumPlatform.Android, AppData.ApplicationPlatform);
+                Assert.True(AppData.IsAppUpdated);
+                var configuration = app.Resolve<IFoundationConfigurationManager>();
+                Assert.Equal(1, configuration.AppLaunchCount);
+                Assert.Equal(EnumApplication.RRCall, configuration.AppName);
+
+                app.Start();
+
+                Assert.False(AppData.IsAppUpdated);
+                Assert.Equal(2, app.Resolve<IFoundationConfigurationManager>().AppLaunchCount);
+            }
+        }
+    }
+}
