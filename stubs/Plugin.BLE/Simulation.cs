@@ -274,9 +274,10 @@ namespace Plugin.BLE.Simulation
         }
 
         /// <summary>
-        /// Sets a characteristic value (adding a readable, writable, notifying one if absent) and notifies subscribers.
+        /// Sets a characteristic value (adding a readable, writable, notifying one if absent) and notifies subscribers;
+        /// properties (R, W, N), when given, replace the characteristic's, e.g. "R" makes writes to it fail.
         /// </summary>
-        public void SetCharacteristic(string serviceUuid, string characteristicUuid, byte[] value)
+        public void SetCharacteristic(string serviceUuid, string characteristicUuid, byte[] value, string properties = null)
         {
             var serviceId = Guid.Parse(serviceUuid);
             var characteristicId = Guid.Parse(characteristicUuid);
@@ -288,6 +289,7 @@ namespace Plugin.BLE.Simulation
                     gattValue = Add(serviceUuid, characteristicUuid, "RWN", null);
                 }
                 gattValue.Value = (byte[])value.Clone();
+                gattValue.Properties = properties ?? gattValue.Properties;
             }
             Notify(serviceId, characteristicId, (byte[])value.Clone());
         }
