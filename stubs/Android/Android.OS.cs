@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.OS: build values, clock, handler, power manager and external storage of the stand-in host.
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Host;
 
@@ -36,11 +37,27 @@ namespace Android.OS
     /// <summary>Runs actions later on the main thread.</summary>
     public class Handler : Java.Lang.Object
     {
+        private CancellationTokenSource _posts = new CancellationTokenSource();
+
         /// <summary>Runs the action once on the main thread after delayMillis; Dispose does not stop it.</summary>
         public bool PostDelayed(Action action, long delayMillis)
         {
-            Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => MainThread.Post(action));
+            var posts = _posts;
+            Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => MainThread.Post(() =>
+            {
+                if (!posts.IsCancellationRequested)
+                {
+                    action();
+                }
+            }));
             return true;
+        }
+
+        /// <summary>Drops the posts not run yet (only the null token, meaning all of them, is used here).</summary>
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
+        {
+            _posts.Cancel();
+            _posts = new CancellationTokenSource();
         }
     }
 

@@ -25,14 +25,14 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
             var pendingIntent = PendingIntent.GetBroadcast((Context)AppData.Context, 1, intentService, PendingIntentFlags.CancelCurrent);
             AlarmManager alarm = (AlarmManager)((Context)AppData.Context).GetSystemService(Context.AlarmService);
             // From Android M on, SetExactAndAllowWhileIdle lets the alarm fire during Doze. Older
-            // versions use an alarm-clock entry instead, which also fires exactly.
+            // versions use an alarm-clock entry instead, which also fires exactly but takes wall-clock time.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 alarm.SetExactAndAllowWhileIdle(AlarmType.ElapsedRealtimeWakeup, longTimeSpan, pendingIntent);
             }
             else
             {
-                alarm.SetAlarmClock(new AlarmManager.AlarmClockInfo(longTimeSpan, pendingIntent), pendingIntent);
+                alarm.SetAlarmClock(new AlarmManager.AlarmClockInfo(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)timeSpan.TotalMilliseconds, pendingIntent), pendingIntent);
             }
 
 

@@ -94,7 +94,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
             {
                 LocationStatusResultEventHandler?.Invoke(this, new CustomEventArguments(LocationStatus.Unknown, null));
                 // The handler disposes itself after firing; a result from CheckLocationSettings
-                // disposes it first, before the timeout runs.
+                // removes this timeout first, before it runs.
                 _handler.Dispose();
             }, LocationStatusResultTimeout);
             _apiClient?.Connect();
@@ -132,9 +132,9 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
         {
             var result = await LocationServices.SettingsApi.CheckLocationSettingsAsync(_apiClient,
                 _locationSettingsRequest);
-            // Disposing here is meant to keep the timeout from also raising an Unknown result
-            // after a real one.
-            _handler?.Dispose();
+            // Removing the pending timeout keeps it from also raising an Unknown result after a
+            // real one.
+            _handler?.RemoveCallbacksAndMessages(null);
             switch (result.Status.StatusCode)
             {
                 case LocationSettingsStatusCodes.Success:
