@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using Autofac;
+using Autofac.Core;
 using Foundation.Core.BusinessLayer.Configuration;
 using Foundation.Core.BusinessLayer.DBManager;
 using Xunit;
@@ -18,6 +21,11 @@ namespace HearingRemote.Tests
                 var configuration = app.Resolve<IFoundationConfigurationManager>();
                 Assert.Equal(1, configuration.AppLaunchCount);
                 Assert.Equal(EnumApplication.RRCall, configuration.AppName);
+                foreach (var service in AutofacContainer.IoCContainer.ComponentRegistry.Registrations
+                    .SelectMany(registration => registration.Services).OfType<TypedService>())
+                {
+                    Assert.NotNull(AutofacContainer.IoCContainer.ResolveService(service));
+                }
 
                 app.Start();
 
