@@ -40,9 +40,10 @@ namespace HearingRemote.Example
 
                 var pairingManager = scope.Resolve<IAndroidPairingManager>();
                 var discovered = await pairingManager.GetDiscoveredDevices();
-                foreach (var hi in discovered)
+                for (var position = 0; position < discovered.Count; position++)
                 {
-                    Console.WriteLine($"Discovered {hi.Index}: {hi.HiName} ({hi.EarSide}, {hi.Guids.Count} instrument(s))");
+                    var hi = discovered[position];
+                    Console.WriteLine($"Discovered {position}: {hi.HiName} ({hi.EarSide}, {hi.Guids.Count} instrument(s))");
                 }
                 if (discovered.Count == 0)
                 {
@@ -50,7 +51,7 @@ namespace HearingRemote.Example
                     return 1;
                 }
 
-                var status = await pairingManager.Pair(discovered[0].Index);
+                var status = await pairingManager.Pair(0);
                 Console.WriteLine($"Pairing: {status}, paired side {configuration.PairedHiSide}");
 
                 var framesBefore = left.WrittenFrames.Count + right.WrittenFrames.Count;
