@@ -8,6 +8,8 @@ using Android.Gms.Location;
 using Android.Host;
 using BluetoothLE.Core.BusinessLayer.Commands;
 using BluetoothLE.Core.BusinessLayer.Communication;
+using BluetoothLE.Core.BusinessLayer.Configuration;
+using BluetoothLE.Core.BusinessLayer.DeviceAccess;
 using BluetoothLE.Core.BusinessLayer.Manager;
 using BluetoothLE.Core.BusinessLayer.PairingManager;
 using BluetoothLE.Core.BusinessLayer.Utilities;
@@ -299,6 +301,22 @@ namespace HearingRemote.Tests
                 await AppHarness.WaitFor(() => !allowed || his.All(hi => Count(hi, moving) == 1));
                 await Task.Delay(200);
                 Assert.All(his, hi => Assert.Equal(allowed ? 1 : 0, Count(hi, moving)));
+
+                if (missing == "setting")
+                {
+                    // 29 s on, the active-program read after a control write sends AAD only while it is allowed.
+                    await Task.Delay(29000);
+                    Array.ForEach(his, hi => hi.SetCharacteristic(Services.TaltalinHi, ActiveProgramInfoManager.CharacteristicUuid, new byte[] { 0 }));
+                    var access = app.Resolve<IBleDeviceAccess>();
+                    access.SendVolumeCommand(5);
+                    await AppHarness.WaitFor(() => app.Resolve<IActiveProgramInfoManager>().GetLatestActiveProgramInfo().Count == 2);
+                    await Task.Delay(200);
+                    Assert.All(his, hi => Assert.Equal(0, Count(hi, moving)));
+
+                    configuration.IsAadEnabled = true;
+                    access.SendVolumeCommand(5);
+                    await AppHarness.WaitFor(() => his.All(hi => Count(hi, moving) == 1));
+                }
             }
         }
 

@@ -16,7 +16,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
     /// <summary>
     /// Reads the active program info (layout in BleAnswerParser) of each paired side one second
     /// after the last control write, then every 30 seconds (the AAD period) until no side is
-    /// paired. Each read is kept as the side's latest info and handed to
+    /// paired. Each read is kept as the side's latest info and, while AAD is allowed, handed to
     /// IAadManager.SendAadCommandPeriodically. SaveActiveProgramInfo persists the info in the
     /// SQLite database at AppData.DbPath; the saved info is the latest until the first read after
     /// a restart.
@@ -144,7 +144,9 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                         {
                             Latest[side] = info;
                         }
-                        GetAadManager()?.SendAadCommandPeriodically(side, info);
+                        var aadManager = GetAadManager();
+                        if (aadManager != null && aadManager.IsAadAllowed())
+                            aadManager.SendAadCommandPeriodically(side, info);
                     }
                     catch (Exception e)
                     {
