@@ -270,17 +270,19 @@ namespace HearingRemote.Tests
         }
 
         [Theory]
-        [InlineData("2.5.1.1234", "2.5.1")]
-        [InlineData("2.5", "2.5")]
-        [InlineData("7", "7")]
-        [InlineData(null, "")]
-        public void AppVersionsAreCutToMajorMinorPatch(string versionName, string expected)
+        [InlineData("2.5.1.1234", "2.5.1", 23, "6.0")]
+        [InlineData("2.5", "2.5", 30, "11")]
+        [InlineData("7", "7", 33, "13")]
+        [InlineData(null, "", 21, "5.0")]
+        public void AppVersionsAreCutToMajorMinorPatchAndTheOsVersionIsTheLevelsRelease(string versionName, string expected, int sdkInt, string osVersion)
         {
             using (var app = new AppHarness())
             try
             {
                 AndroidHost.VersionName = versionName;
+                AndroidHost.SetSdkInt(sdkInt);
                 Assert.Equal(expected, app.Resolve<ApplicationUtilsBase>().GetAppMajorMinorPatchVersion());
+                Assert.Equal(osVersion, app.Resolve<ApplicationUtilsBase>().GetOsVersion());
             }
             finally
             {

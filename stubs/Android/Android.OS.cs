@@ -24,7 +24,10 @@ namespace Android.OS
         {
             public static BuildVersionCodes SdkInt => (BuildVersionCodes)AndroidHost.SdkInt;
 
-            public static string Release => (AndroidHost.SdkInt - 20).ToString();
+            /// <summary>Release version names of API levels 21 to 35.</summary>
+            private static readonly string[] Releases = { "5.0", "5.1", "6.0", "7.0", "7.1", "8.0", "8.1", "9", "10", "11", "12", "12", "13", "14", "15" };
+
+            public static string Release => Releases[AndroidHost.SdkInt - 21];
         }
     }
 
