@@ -156,6 +156,35 @@ namespace HearingRemote.Tests
         }
 
         [Fact]
+        public async Task BluetoothOnAfterARestartWithTheInstrumentsAwayRetriesOnTheTimerUntilTheyReturn()
+        {
+            var his = AppHarness.BinauralPair();
+            using (var app = new AppHarness(his))
+            {
+                // Stored as after a fallback to acoustic mode; the new process has not called ReconnectHis.
+                await app.PairAsync(his);
+                app.Resolve<IFoundationConfigurationManager>().AppMode = EnumAppMode.Acoustic;
+                app.Resolve<IFoundationConfigurationManager>().IsHiInRfState = true;
+                Array.ForEach(his, hi => hi.InRange = false);
+                SimulatedRadio.DirectConnectTimeout = TimeSpan.FromMilliseconds(20);
+                app.Start();
+                var configuration = app.Resolve<IFoundationConfigurationManager>();
+                app.Resolve<IBleConnectionManager>().RegisterConnectionChanges(null, true);
+
+                SimulatedRadio.SetBluetooth(false);
+                SimulatedRadio.SetBluetooth(true);
+                await Task.Delay(3000);
+                Assert.Equal(EnumAppMode.Acoustic, configuration.AppMode);
+                Array.ForEach(his, hi => hi.InRange = true);
+
+                await AppHarness.WaitFor(() => Ui(app, line => line == "connection: RfModeConnected"));
+                Assert.Equal(EnumAppMode.Rf, configuration.AppMode);
+                var paired = app.Resolve<PairedHis>();
+                Assert.All(new[] { paired.LeftHi, paired.RightHi }, hi => Assert.Equal(Plugin.BLE.Abstractions.DeviceState.Connected, hi.State));
+            }
+        }
+
+        [Fact]
         public async Task ReconnectHisRetriesOnItsTimerUntilThePairingSucceeds()
         {
             var his = AppHarness.BinauralPair();

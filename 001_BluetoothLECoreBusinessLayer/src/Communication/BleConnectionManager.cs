@@ -492,7 +492,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
 
                         if (!response)
                         {
-                            TryReconnection();
+                            ReconnectHis();
                         }
                     }
                     else
@@ -673,8 +673,8 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
 
                         _logger.File(LogTag, $"Foreground Reconnection failed : {pairingStatus}");
                         _logger.File(LogTag, "Please make sure both HIs are CONNECTED in iOS SETTINGS, in case of  a binaural pair.");
-                        // Needs _timer from ReconnectHis; if this runs first through
-                        // OnBluetoothTurnedOn, _timer can still be null.
+                        // _timer comes from ReconnectHis, which the Bluetooth-on path also
+                        // goes through.
                         _timer.StartTimer(ForegroundReconnectionTimerInterval, TryReconnection);
                     }
                 }
