@@ -9,7 +9,9 @@ using BluetoothLE.Core.BusinessLayer.DeviceAccess;
 using BluetoothLE.Core.BusinessLayer.PairingManager;
 using Foundation.Core.BusinessLayer.Configuration;
 using Foundation.Core.BusinessLayer.DBManager;
+using Foundation.Core.BusinessLayer.Manager;
 using Plugin.BLE.Simulation;
+using VersionBackend;
 
 namespace HearingRemote.Example
 {
@@ -33,10 +35,15 @@ namespace HearingRemote.Example
             var application = new MainApplication();
             application.OnCreate();
 
+            using (var versionServer = new VersionServer("2.0.0"))
             using (var scope = AutofacContainer.IoCContainer.BeginLifetimeScope())
             {
                 var configuration = scope.Resolve<IFoundationConfigurationManager>();
                 Console.WriteLine($"Started {AppData.ApplicationName}: launch {configuration.AppLaunchCount}, app updated: {AppData.IsAppUpdated}");
+
+                configuration.VersionCheckUrl = versionServer.Url.ToString();
+                var versionStatus = await scope.Resolve<IVersionCheckManager>().GetAppVersionStatus(true);
+                Console.WriteLine($"Version check against published 2.0.0: {versionStatus}");
 
                 var pairingManager = scope.Resolve<IAndroidPairingManager>();
                 var discovered = await pairingManager.GetDiscoveredDevices();
