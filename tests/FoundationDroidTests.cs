@@ -143,6 +143,9 @@ namespace HearingRemote.Tests
                 localization.InitLanguage();
                 Assert.Equal(EnumLanguage.English, settings.Language);
                 Assert.Equal("en", configuration.Locale.ToString());
+                localization.InitLanguage(EnumLanguage.Chinese_Traditional);
+                Assert.Equal("zh_TW", configuration.Locale.ToString());
+                configuration.Locale = new Java.Util.Locale("en");
 
                 localization.UpdateLanguage(EnumLanguage.Chinese_Traditional);
                 Assert.Equal("zh_TW", configuration.Locale.ToString());
@@ -177,6 +180,17 @@ namespace HearingRemote.Tests
                 Assert.True(channel.IsPairingIdChanged(7, EnumEarSide.Left));
                 Assert.Equal(new[] { "OtherBrand_SharedPairingId_Left=3", "Zentario_SharedPairingId_Left=8", "Zentario_SharedPairingId_Right=9" },
                     File.ReadAllLines(file).OrderBy(l => l));
+
+                // A number above a byte, or text, reads as no id.
+                channel.SavePairingId(300, EnumEarSide.Both);
+                File.AppendAllText(file, "Zentario_SharedPairingId_None=abc\n");
+                Assert.Equal(0, channel.GetPairingId(EnumEarSide.Both));
+                Assert.Equal(0, channel.GetPairingId(EnumEarSide.None));
+
+                // A shared folder that cannot be made drops the change.
+                AndroidHost.ExternalStorageRoot = Path.Combine(file, "unusable");
+                channel.SavePairingId(5, EnumEarSide.Left);
+                Assert.Contains("Zentario_SharedPairingId_Left=8", File.ReadAllLines(file));
             }
         }
 
@@ -266,6 +280,13 @@ namespace HearingRemote.Tests
                 timer.StopTimer();
                 await Task.Delay(300);
                 Assert.Equal(3, calls);
+
+                // A start while running replaces the callback.
+                timer.StartTimer(30, () => Interlocked.Add(ref calls, 10));
+                timer.StartTimer(30, () => Interlocked.Increment(ref calls));
+                await AppHarness.WaitFor(() => calls >= 4);
+                await Task.Delay(200);
+                Assert.Equal(4, calls);
             }
         }
 

@@ -54,7 +54,7 @@ namespace Foundation.Droid.ApplicationLayer.Logger
 			{
 				if (!directory.Exists())
 				{
-					directory.Mkdirs();
+					result = directory.Mkdirs();
 				}
 				var file = new Java.IO.File(directory, _sharedFileName);
 				_filePath = file.AbsolutePath;

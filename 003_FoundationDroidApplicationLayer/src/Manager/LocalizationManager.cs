@@ -47,7 +47,8 @@ namespace Foundation.Droid.ApplicationLayer.Manager
 				// The first key whose value matches wins; this is null if the language is not in
 				// the table for this app.
 				var defaultLanguage = (from x in _supportedLanguages where x.Value.Equals(language) select x.Key).FirstOrDefault();
-				((Context)AppData.Context).Resources.Configuration.Locale = new Locale(defaultLanguage);
+				// Traditional Chinese needs its country part, as in UpdateLanguage.
+				((Context)AppData.Context).Resources.Configuration.Locale = "zh_TW".Equals(defaultLanguage, StringComparison.OrdinalIgnoreCase) ? Locale.Taiwan : new Locale(defaultLanguage);
 					
 				// Only reached when nothing above threw, so IsLanguageInitialized stays unset
 				// after a failure.

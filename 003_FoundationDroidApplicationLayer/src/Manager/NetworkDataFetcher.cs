@@ -34,7 +34,7 @@ namespace Foundation.Droid.ApplicationLayer.Manager
 		{
 			try
 			{
-				var client = new WebClient();
+				using var client = new WebClient();
 				var response = client.DownloadString(uri);
 				return response;
 			}

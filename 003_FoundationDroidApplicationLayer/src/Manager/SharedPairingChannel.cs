@@ -86,12 +86,12 @@ namespace Foundation.Droid.ApplicationLayer.Manager
 				{
 					if (dict.ContainsKey(GetAppBrandString() + DictionaryKeyPrefix + Enum.GetName(typeof(EnumEarSide), hiSide)))
 					{
-						// A stored value outside 0 to 255 makes Convert.ToByte throw
-						// OverflowException, which this catch does not handle.
+						// A stored value outside 0 to 255, or one that is not a number, makes
+						// Convert.ToByte throw; the id then reads as 0.
 						pId = Convert.ToByte(dict[GetAppBrandString() + DictionaryKeyPrefix + Enum.GetName(typeof(EnumEarSide), hiSide)]);
 					}
 				}
-				catch (InvalidCastException ex)
+				catch (Exception ex) when (ex is FormatException || ex is OverflowException)
 				{
 					_logger.Log(LogTag, "Convert.ToByte : " + ex.Message);
 				}
@@ -209,7 +209,7 @@ namespace Foundation.Droid.ApplicationLayer.Manager
 			{
 				if (!directory.Exists())
 				{
-					directory.Mkdirs();
+					result = directory.Mkdirs();
 				}
 				var file = new Java.IO.File(directory, SharedFileName);
 				// The path is reset to the same folder and file name that the constructor built.

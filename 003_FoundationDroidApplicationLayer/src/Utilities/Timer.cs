@@ -22,7 +22,9 @@ namespace Foundation.Droid.ApplicationLayer.Utilities
             _timerInstance.Enabled = true;
 
             // The callback is captured in this handler, so RestartTimer reuses the callback from
-            // the most recent StartTimer.
+            // the most recent StartTimer. The handler of an earlier start is removed first, so a
+            // start while running leaves only the new callback.
+            _timerInstance.Elapsed -= EventHandler;
             EventHandler = (sender, e) => TimerElapsedMethod(sender, e, callback);
 
             _timerInstance.Elapsed += EventHandler;
