@@ -9,10 +9,10 @@ using Foundation.Core.BusinessLayer.Configuration;
 namespace BluetoothLE.Droid.ApplicationLayer.Manager
 {
     /// <summary>
-    /// Exported so broadcasts from outside the app, such as a scheduled alarm, can reach the
-    /// receiver.
+    /// Not exported: the scheduled alarm's pending intent is the app's own, so it reaches the
+    /// receiver without other apps being able to send to it.
     /// </summary>
-    [BroadcastReceiver(Enabled = true, Exported = true)]
+    [BroadcastReceiver(Enabled = true, Exported = false)]
     public class BleBroadcastReceiver : BroadcastReceiver
     {
         private IBleConnectionManager _connectionManager;

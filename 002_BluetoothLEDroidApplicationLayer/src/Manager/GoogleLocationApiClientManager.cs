@@ -64,7 +64,9 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
             else
             {
                 // The settings request is built from _locationRequest, so the request has to exist
-                // before BuildLocationSettingsRequest runs.
+                // before BuildLocationSettingsRequest runs. A client still connecting from an
+                // earlier call is disconnected before it is replaced.
+                _apiClient?.Disconnect();
                 BuildLocationApi();
                 CreateLocationRequest();
                 BuildLocationSettingsRequest();
@@ -88,14 +90,18 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
         private void ConnectApiClient()
         {
             // The timeout is armed before Connect, so an Unknown result also follows a failed or
-            // suspended connection, whose callbacks do nothing.
+            // suspended connection, whose callbacks do nothing. The timeout of an earlier call is
+            // removed, so only one Unknown result can follow.
+            _handler?.RemoveCallbacksAndMessages(null);
             _handler = new Handler();
             _handler.PostDelayed(() =>
             {
                 LocationStatusResultEventHandler?.Invoke(this, new CustomEventArguments(LocationStatus.Unknown, null));
                 // The handler disposes itself after firing; a result from CheckLocationSettings
-                // removes this timeout first, before it runs.
+                // removes this timeout first, before it runs. It is dropped with it, so a later
+                // call does not reach the disposed handler.
                 _handler.Dispose();
+                _handler = null;
             }, LocationStatusResultTimeout);
             _apiClient?.Connect();
         }
