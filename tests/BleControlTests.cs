@@ -3,12 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Bluetooth;
+using Autofac;
+using BluetoothLE.Core.BusinessLayer.Commands;
 using BluetoothLE.Core.BusinessLayer.Communication;
 using BluetoothLE.Core.BusinessLayer.Configuration;
 using BluetoothLE.Core.BusinessLayer.DeviceAccess;
 using BluetoothLE.Core.BusinessLayer.PairingManager;
 using Foundation.Core.BusinessLayer.CommandProcessor;
+using Foundation.Core.BusinessLayer.Commands;
 using Foundation.Core.BusinessLayer.Configuration;
+using Foundation.Core.BusinessLayer.Logger;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Simulation;
 using Xunit;
@@ -45,6 +49,11 @@ namespace HearingRemote.Tests
                 // The scan keeps the duration given last, so this filtered scan is short too.
                 var found = await adapter.GetDevices();
                 Assert.Equal(new[] { "HI Left", "HI Right" }, found.Select(d => d.Name).OrderBy(n => n));
+
+                // A later scan leaves the lists of earlier scans as they were.
+                await adapter.GetDevices();
+                Assert.Equal(4, all.Count);
+                Assert.Equal(2, found.Count);
             }
         }
 
@@ -100,6 +109,15 @@ namespace HearingRemote.Tests
 
                 await AppHarness.WaitFor(() => CommandEvents(app, seen).Count == 2);
                 Assert.Equal(new[] { "command Volume: BluetoothErrorOccured", "command Volume: Failure" }, CommandEvents(app, seen));
+
+                // With no command callback registered, the error still ends in a failed command.
+                var container = AutofacContainer.IoCContainer;
+                var parts = (app.Resolve<IBleAdapter>(), app.Resolve<CommandFactory>(), app.Resolve<PairedHis>(),
+                    app.Resolve<IActiveProgramInfoManager>(), app.Resolve<ILogger>(), app.Resolve<IAppCenterTracker>());
+                AutofacContainer.IoCContainer = new ContainerBuilder().Build();
+                var manager = new BleCommandManager(parts.Item1, parts.Item2, parts.Item3, parts.Item4, parts.Item5, parts.Item6);
+                AutofacContainer.IoCContainer = container;
+                Assert.False(await manager.ExecuteCommand(new Command(EnumCommand.Volume, (byte)5)));
             }
         }
 

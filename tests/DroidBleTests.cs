@@ -156,6 +156,48 @@ namespace HearingRemote.Tests
         }
 
         [Fact]
+        public async Task ConnectionChangesRegisteredWhileBluetoothIsOffAreHeardOnceItIsOn()
+        {
+            var his = AppHarness.BinauralPair();
+            using (var app = new AppHarness(his))
+            {
+                await app.PairAsync(his);
+                SimulatedRadio.SetBluetooth(false);
+                await SimulatedRadio.WhenIdle();
+                var configuration = app.Resolve<IFoundationConfigurationManager>();
+                configuration.AppMode = EnumAppMode.Acoustic;
+                configuration.IsHiInRfState = true;
+                app.Resolve<IBleConnectionManager>().RegisterConnectionChanges(null, true);
+
+                SimulatedRadio.SetBluetooth(true);
+
+                await AppHarness.WaitFor(() => Ui(app, line => line == "connection: RfModeConnected"));
+                Assert.Equal(EnumAppMode.Rf, configuration.AppMode);
+            }
+        }
+
+        [Fact]
+        public async Task APairingRetryEndedByAnotherPathReachingRfModeKeepsRfMode()
+        {
+            var his = AppHarness.BinauralPair();
+            using (var app = new AppHarness(his))
+            {
+                var configuration = await PairWithUpkeep(app, his);
+                // The right instrument now reports the left ear too, so re-pairing fails.
+                his[1].SetCharacteristic("8B82AA06-0F0C-40BB-B422-3770FA72A864", "8B8246C8-0F0C-40BB-B422-3770FA72A864", new byte[] { 0 });
+                his[0].InRange = false;
+                await AppHarness.WaitFor(() => Ui(app, line => line == "connection: AcousticModeFallback"));
+                his[0].InRange = true;
+                await AppHarness.WaitFor(() => { lock (app.UiEvents) return app.UiEvents.Count(line => line == "connection: OnHiReConnectionFailed") >= 2; });
+
+                configuration.AppMode = EnumAppMode.Rf;
+                await Task.Delay(2000);
+
+                Assert.Equal(EnumAppMode.Rf, configuration.AppMode);
+            }
+        }
+
+        [Fact]
         public async Task BluetoothOnAfterARestartWithTheInstrumentsAwayRetriesOnTheTimerUntilTheyReturn()
         {
             var his = AppHarness.BinauralPair();

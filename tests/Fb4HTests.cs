@@ -132,6 +132,28 @@ namespace HearingRemote.Tests
             }
         }
 
+        [Fact]
+        public async Task AWindlessBatchAfterAWindyOneInTheSameHalfHourGivesItsMean()
+        {
+            var his = AppHarness.BinauralPair();
+            var right = his[1];
+            using (var app = new AppHarness(his))
+            {
+                await app.PairAsync(his);
+                var manager = app.Resolve<IFb4HManager>();
+                var data = app.Resolve<IFb4HDataManager>();
+
+                right.Fb4H = Batch(1000, i => new byte[] { 70, 80, 0x35, 0x09, 0x00, 0x06 });
+                await manager.StartFb4HOperations();
+                Assert.Equal(70, MeanOfThisHalfHour(data.GetFb4HSummary(Today)));
+
+                // The half hour's mean prefers the windless levels once there are any.
+                right.Fb4H = Batch(1015, i => Minute(40, 60));
+                await manager.StartFb4HOperations();
+                Assert.Equal(40, MeanOfThisHalfHour(data.GetFb4HSummary(Today)));
+            }
+        }
+
         private static int MeanOfThisHalfHour(Fb4HSummary summary)
         {
             return (int)typeof(Fb4HSummary).GetProperty("Mean" + (MinutesSinceMidnight / 30 + 1)).GetValue(summary);

@@ -16,6 +16,8 @@ namespace Foundation.Core.BusinessLayer.CommandProcessor
 
         public void SaveReceiverMuteValue(byte value) => Save("ReceiverMute", value);
 
+        public void SaveReceiverMuteValue(byte value, EnumEarSide hiSide) => Save("ReceiverMute" + SideSuffix(hiSide), value);
+
         public void SaveVolumeValue(byte value) => Save("Volume", value);
 
         public void SaveVolumeValue(byte value, EnumEarSide hiSide) => Save("Volume" + SideSuffix(hiSide), value);

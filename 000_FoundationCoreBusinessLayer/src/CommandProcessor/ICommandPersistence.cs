@@ -11,6 +11,8 @@ namespace Foundation.Core.BusinessLayer.CommandProcessor
 
         void SaveReceiverMuteValue(byte value);
 
+        void SaveReceiverMuteValue(byte value, EnumEarSide hiSide);
+
         void SaveVolumeValue(byte value);
 
         void SaveVolumeValue(byte value, EnumEarSide hiSide);

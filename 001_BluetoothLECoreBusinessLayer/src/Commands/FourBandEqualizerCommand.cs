@@ -28,9 +28,9 @@ namespace BluetoothLE.Core.BusinessLayer.Commands
         private byte GetFourBandValue(IDictionary<EnumFourBandEqualizer, int> values, EnumFourBandEqualizer band)
         {
             // The Hi band is the fallback when the requested band is missing from the dictionary;
-            // an empty dictionary yields 0.
+            // an empty dictionary yields 0. A negative fallback keeps its low five bits, as below.
             values.TryGetValue(EnumFourBandEqualizer.Hi, out var value);
-            var returnvalue = (byte) value;
+            var returnvalue = (byte) (value < 0 ? value & 0x1F : value);
             foreach (var eq in values)
             {
                 if (eq.Key == band)

@@ -6,6 +6,7 @@ using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Exceptions;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -28,7 +29,11 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         private static readonly IBluetoothLE _bluetoothLe = CrossBluetoothLE.Current;
         private readonly Foundation.Core.BusinessLayer.Logger.ILogger _logger;
         private const string TaltalinCompanyIdentifier = "0295";
-        private readonly Dictionary<Guid, Action<string, string, byte[]>> _notificationDictionary;
+        /// <summary>
+        /// Concurrent, as notifications read it on the BLE thread while StartNotify and StopNotify
+        /// change it.
+        /// </summary>
+        private readonly ConcurrentDictionary<Guid, Action<string, string, byte[]>> _notificationDictionary;
         private Action<IDevice, EnumBleConnectionState> _connectionChangeCallback;
 
         private int HiScanDuration = 5000;
@@ -47,7 +52,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         public BleAdapter(Foundation.Core.BusinessLayer.Logger.ILogger logger)
         {
             _logger = logger;
-            _notificationDictionary = new Dictionary<Guid, Action<string, string, byte[]>>();
+            _notificationDictionary = new ConcurrentDictionary<Guid, Action<string, string, byte[]>>();
         }
 
         #endregion constructor
@@ -76,7 +81,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                         // The counter is raised before the connect call, so the catch block sees
                         // the number of the attempt that just failed.
                         _logger.File(LogTag, "*--Connection try count--" + ++connectionTry + "-- started--*");
-                        await _adapter.ConnectToDeviceAsync(device, cancellationToken: reconnectCancelToken.Token);
+                        await _adapter.ConnectToDeviceAsync(device, new ConnectParameters(isAutoConnectable), reconnectCancelToken.Token);
                     }
 
                     if (DeviceState.Connected == device.State)
@@ -324,14 +329,14 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         {
             try
             {
+                // Removed first, so a second start on the same characteristic leaves one handler;
+                // a new callback replaces the old one, and a null callback keeps it.
+                characteristic.ValueUpdated -= CharacValueUpdated;
                 characteristic.ValueUpdated += CharacValueUpdated;
                 await characteristic.StartUpdatesAsync();
-                if (!_notificationDictionary.ContainsKey(characteristic.Id))
+                if (null != callback)
                 {
-                    if (null != callback)
-                    {
-                        _notificationDictionary.Add(characteristic.Id, callback);
-                    }
+                    _notificationDictionary[characteristic.Id] = callback;
                 }
                 _logger.Log(LogTag, "Subcsribed for updates");
             }
@@ -366,7 +371,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                 {
                     characteristic.ValueUpdated -= CharacValueUpdated;
                     characteristic.StopUpdatesAsync();
-                    _notificationDictionary.Remove(characteristic.Id);
+                    _notificationDictionary.TryRemove(characteristic.Id, out _);
                     _logger.Log(LogTag, "Unsubcsribed for updates : " + characteristic.Id);
                 }
             }
@@ -461,21 +466,25 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                 // The scan stops after HiScanDuration milliseconds. The await returns once
                 // scanning ends, and the list holds whatever the handler has added by then.
                 _adapter.ScanTimeout = HiScanDuration;
-                _adapter.ScanTimeoutElapsed += (object sender, EventArgs e) =>
+                EventHandler scanTimeoutElapsed = (object sender, EventArgs e) =>
                 {
                     _adapter.StopScanningForDevicesAsync();
                 };
+                _adapter.ScanTimeoutElapsed += scanTimeoutElapsed;
 
-                _adapter.DeviceDiscovered += (object sender, DeviceEventArgs e) => {
+                EventHandler<DeviceEventArgs> deviceDiscovered = (object sender, DeviceEventArgs e) => {
                     if (IsValidHi(e.Device))
                     {
                         devices.Add(e.Device);
                     }
                     _logger.Log(LogTag, "Discovered: " + e.Device.Name);
                 };
+                _adapter.DeviceDiscovered += deviceDiscovered;
                 // Passing null service UUIDs scans for every advertiser, and IsValidHi does the
-                // filtering.
+                // filtering. The handlers end with this scan, so later scans do not fill this list.
                 await _adapter.StartScanningForDevicesAsync(serviceUuids: null);
+                _adapter.ScanTimeoutElapsed -= scanTimeoutElapsed;
+                _adapter.DeviceDiscovered -= deviceDiscovered;
                 return devices;
             }
             catch (NotSupportedException nse)
@@ -494,16 +503,21 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
             {
                 IList<IDevice> devices = new List<IDevice>();
                 _adapter.ScanTimeout = HiScanDuration;
-                _adapter.ScanTimeoutElapsed += (object sender, EventArgs e) =>
+                EventHandler scanTimeoutElapsed = (object sender, EventArgs e) =>
                 {
                     _adapter.StopScanningForDevicesAsync();
                 };
+                _adapter.ScanTimeoutElapsed += scanTimeoutElapsed;
 
-                _adapter.DeviceDiscovered += (object sender, DeviceEventArgs e) => {
+                EventHandler<DeviceEventArgs> deviceDiscovered = (object sender, DeviceEventArgs e) => {
                     devices.Add(e.Device);
                     _logger.Log(LogTag, "Discovered: " + e.Device.Name);
                 };
+                _adapter.DeviceDiscovered += deviceDiscovered;
+                // The handlers end with this scan, so later scans do not fill this list.
                 await _adapter.StartScanningForDevicesAsync(serviceUuids: null);
+                _adapter.ScanTimeoutElapsed -= scanTimeoutElapsed;
+                _adapter.DeviceDiscovered -= deviceDiscovered;
                 return devices;
             }
             catch (NotSupportedException nse)
@@ -643,6 +657,14 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
             // on. The device argument is null for adapter-level events.
             if (BluetoothState.On == args.NewState)
             {
+                // A registration made while Bluetooth was off subscribes the device events now;
+                // removing them first keeps one subscription each.
+                _adapter.DeviceConnected -= DeviceConnect;
+                _adapter.DeviceConnected += DeviceConnect;
+                _adapter.DeviceDisconnected -= DeviceDisconnect;
+                _adapter.DeviceDisconnected += DeviceDisconnect;
+                _adapter.DeviceConnectionLost -= DeviceConnectionLoss;
+                _adapter.DeviceConnectionLost += DeviceConnectionLoss;
                 _connectionChangeCallback?.Invoke(null, EnumBleConnectionState.BluetoothTurnedOn);
             }
             else if (BluetoothState.Off == args.NewState)

@@ -26,10 +26,9 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         private readonly CommandFactory _commandFactory;
         private readonly ILogger _logger;
         private readonly IAppCenterTracker _appCenterTracker;
-        private IEnumerable<ICommandProcessorCallback> _commandProcessorCallbacks;
+        private IEnumerable<ICommandProcessorCallback> _commandProcessorCallbacks = new List<ICommandProcessorCallback>();
 
         private readonly PairedHis _pairedHis;
-        private BleCommand _currentcommand;
 
         public BleCommandManager(IBleAdapter bleAdapter, CommandFactory commandFactory, PairedHis pairedHis, IActiveProgramInfoManager activeProgramInfoManager,
             ILogger logger, IAppCenterTracker appCenterTracker)
@@ -45,10 +44,12 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         }
         public async Task<bool> ExecuteCommand(Foundation.Core.BusinessLayer.Commands.ICommand command)
         {
-            // Holds the result of the last device handled, so with both sides paired a failure on
-            // the left is hidden by a success on the right. Returns false when no paired device
-            // matches the side.
+            // Holds the result of the last device handled; isAnyDeviceFailed keeps a failure on
+            // any side, so with both sides paired a success on the right does not hide a failure
+            // on the left. Returns false when no paired device matches the side.
             var cmdExecutionStatus = false;
+            var isAnyDeviceFailed = false;
+            BleCommand currentCommand = null;
             var bleCommand = _commandFactory.GetCommand(command);
             // Commands the factory cannot map are rejected without touching any device.
             if (bleCommand == null)
@@ -68,10 +69,9 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                         var service = await _bleAdapter.GetService(pairedHi, bleCommand.ServiceUuid);
                         var characteristic = await _bleAdapter.GetCharacteristic(service, bleCommand.CharacteristicUuid);
 
-                        // Stored as a field so the check after the loop knows a command reached a
-                        // device; it is never cleared, so a previous command can satisfy that
-                        // check when this one found no device.
-                        _currentcommand = bleCommand;
+                        // Set only here, so the check after the loop knows this command reached
+                        // a device.
+                        currentCommand = bleCommand;
 
                         switch (bleCommand.Operation)
                         {
@@ -87,6 +87,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                                 cmdExecutionStatus = await _bleAdapter.StartNotify(characteristic, null);
                                 break;
                         }
+                        isAnyDeviceFailed |= !cmdExecutionStatus;
                         _logger.Log(LogTag, "Executed Command on HI : " + pairedHi.Id);
                         
                     }
@@ -94,7 +95,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
 
                 // Writes to the advanced control characteristic change the active program, so its
                 // info timer is restarted to pick up the new state.
-                if (_currentcommand != null && TaltalinHiService.AdvancedControlCommand == _currentcommand.CharacteristicUuid)
+                if (currentCommand != null && TaltalinHiService.AdvancedControlCommand == currentCommand.CharacteristicUuid)
                 {
                     _activeProgramInfoManager.StartActiveProgramInfoTimer();
                 }
@@ -104,14 +105,14 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                 _logger.Log(LogTag,"BluetoothLeException occured in ExecuteCommand()\n" + bluetoothLeException.Message + "\n" + bluetoothLeException.StackTrace);
                 _logger.File(LogTag,"BluetoothLeException occured in ExecuteCommand()\n" + bluetoothLeException.Message + "\n" + bluetoothLeException.StackTrace);
                 _appCenterTracker.TrackEvents(bluetoothLeException);
-                // Stays null when no callback was registered at construction, so this loop would
-                // then throw instead of reporting.
+                isAnyDeviceFailed = true;
+                // Stays empty when no callback was registered at construction.
                 foreach (var callback in _commandProcessorCallbacks)
                 {
                     callback.CommandProcessed(CommandProcessingStatus.BluetoothErrorOccured, command);
                 }
             }
-            return cmdExecutionStatus;
+            return cmdExecutionStatus && !isAnyDeviceFailed;
         }
 
         /// <summary>

@@ -118,8 +118,16 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
             try
             {
                 // The guard keeps a second polling task from starting while one is running; the
-                // flag is set inside the task, so two calls close together can both pass.
-                if (IsPollingAllowed())
+                // flag is set under the lock before the task starts, so of two calls close
+                // together only one passes.
+                bool isPollingAllowed;
+                lock (_lockObject)
+                {
+                    isPollingAllowed = IsPollingAllowed();
+                    _isPollingTaskRunning |= isPollingAllowed;
+                }
+
+                if (isPollingAllowed)
                 {
                     CancellationTokenSource tokenSource = new CancellationTokenSource();
                     var token = tokenSource.Token;
@@ -130,7 +138,6 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                     {
                         try
                         {
-                            _isPollingTaskRunning = true;
                             IDevice leftHi = _pairedHis.LeftHi;
                             IDevice rightHi = _pairedHis.RightHi;
 
@@ -530,65 +537,79 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         private async Task InitiatePairing()
         {
             _isPairing = true;
-            EnumBlePairingStatus pairingStatus;
-            do
+            try
             {
-                // Another path already reached RF mode, so this run ends without pairing again.
-                if (EnumAppMode.Rf == _configurationManager.AppMode)
+                EnumBlePairingStatus pairingStatus;
+                do
                 {
-                    _isPairing = false;
-                    return;
-                }
-
-                // Both entries are passed even when one is null.
-                if (_pairedHis.LeftHi != null || _pairedHis.RightHi != null)
-                    pairingStatus = await _blePairingManager.Pair(new List<IDevice>
+                    // Another path already reached RF mode, so this run ends without pairing again.
+                    if (EnumAppMode.Rf == _configurationManager.AppMode)
                     {
-                        _pairedHis.LeftHi,
-                        _pairedHis.RightHi
-                    });
-                else
-                    pairingStatus = await _blePairingManager.Pair();
+                        _isPairing = false;
+                        return;
+                    }
 
-                if (EnumBlePairingStatus.PairingSuccess == pairingStatus)
-                {
-                    _configurationManager.AppMode = EnumAppMode.Rf;
-                    NotifyConnectionChangeToUi(EnumBleConnectionState.RfModeConnected);
-                    _isPairing = false;
-                    return;
-                }
+                    // Both entries are passed even when one is null.
+                    if (_pairedHis.LeftHi != null || _pairedHis.RightHi != null)
+                        pairingStatus = await _blePairingManager.Pair(new List<IDevice>
+                        {
+                            _pairedHis.LeftHi,
+                            _pairedHis.RightHi
+                        });
+                    else
+                        pairingStatus = await _blePairingManager.Pair();
 
-                if (EnumBlePairingStatus.FirmwareValidationFailed == pairingStatus)
-                {
-                    NotifyConnectionChangeToUi(EnumBleConnectionState.FirmwareUpdatReconnectionFailed);
-                    _isPairing = false;
-                    return;
-                }
+                    if (EnumBlePairingStatus.PairingSuccess == pairingStatus)
+                    {
+                        _configurationManager.AppMode = EnumAppMode.Rf;
+                        NotifyConnectionChangeToUi(EnumBleConnectionState.RfModeConnected);
+                        _isPairing = false;
+                        return;
+                    }
 
-                // PairingInProgress is not reported on every pass; it is reported once after the
-                // loop if it is still the last status.
-                if (EnumBlePairingStatus.PairingInProgress != pairingStatus)
+                    if (EnumBlePairingStatus.FirmwareValidationFailed == pairingStatus)
+                    {
+                        NotifyConnectionChangeToUi(EnumBleConnectionState.FirmwareUpdatReconnectionFailed);
+                        _isPairing = false;
+                        return;
+                    }
+
+                    // PairingInProgress is not reported on every pass; it is reported once after the
+                    // loop if it is still the last status.
+                    if (EnumBlePairingStatus.PairingInProgress != pairingStatus)
+                    {
+                        NotifyConnectionChangeToUi(EnumBleConnectionState.OnHiReConnectionFailed);
+                    }
+
+                    await Task.Delay(1500).ConfigureAwait(false);
+                    // If _retryCount was 0 or less on entry this makes it negative and the loop still
+                    // runs once.
+                    _retryCount--;
+                } while (EnumBlePairingStatus.PairingSuccess != pairingStatus &&
+                         _retryCount > 0 && EnumAppMode.Rf != _configurationManager.AppMode);
+
+                if (EnumBlePairingStatus.PairingInProgress == pairingStatus)
                 {
                     NotifyConnectionChangeToUi(EnumBleConnectionState.OnHiReConnectionFailed);
                 }
-
-                await Task.Delay(1500).ConfigureAwait(false);
-                // If _retryCount was 0 or less on entry this makes it negative and the loop still
-                // runs once.
-                _retryCount--;
-            } while (EnumBlePairingStatus.PairingSuccess != pairingStatus &&
-                     _retryCount > 0 && EnumAppMode.Rf != _configurationManager.AppMode);
-
-            if (EnumBlePairingStatus.PairingInProgress == pairingStatus)
+                else if (_configurationManager.IsAcousticPairingDone && EnumAppMode.Rf != _configurationManager.AppMode)
+                {
+                    // A loop ended by another path reaching RF mode keeps that mode.
+                    _configurationManager.AppMode = EnumAppMode.Acoustic;
+                }
+            }
+            catch (Exception ex)
             {
+                // Callers do not await this task, so a failure of the pairing manager is
+                // reported here; finally frees the flag for later RF connects.
+                _logger.Log(LogTag, "InitiatePairing - catch exception - OnHiReConnectionFailed");
+                _logger.File(LogTag, ex.StackTrace + ex.Message);
                 NotifyConnectionChangeToUi(EnumBleConnectionState.OnHiReConnectionFailed);
             }
-            else if (_configurationManager.IsAcousticPairingDone)
+            finally
             {
-                _configurationManager.AppMode = EnumAppMode.Acoustic;
+                _isPairing = false;
             }
-
-            _isPairing = false;
         }
 
         /// <summary>

@@ -125,10 +125,9 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             var aadCommand = new Command(CommandId.CmdReceiverMute, cmdId, hiSide);
             _commandProcessor.Process(aadCommand);
-            // The ear side is passed to the device but not to the store, so the mute value is
-            // saved with no side. A left-ear call and a right-ear call overwrite the same stored
-            // value.
-            _commandPersistence.SaveReceiverMuteValue(cmdId);
+            // The value is stored per ear, as the per-ear volume is, so a call for the other ear
+            // keeps this ear's stored value.
+            _commandPersistence.SaveReceiverMuteValue(cmdId, hiSide);
         }
 
         /// <summary>

@@ -462,18 +462,17 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
             }
             else if (tempMeanIndex == currentMeanIndex)
             {
-                var savedWindlessNoiseLevels = _sharedPreference.GetValueAsList(WindlessMeanValuesKey);
-                // A saved list that is empty is left as it is rather than appended to. So once a
-                // slice starts with no values for one wind type, that list stays empty until the
-                // slice changes.
-                if (null != savedWindlessNoiseLevels && savedWindlessNoiseLevels.Count > 0)
+                // An empty saved list reads as null, so a slice that started with no values for one
+                // wind type starts that list with this batch's values.
+                var savedWindlessNoiseLevels = _sharedPreference.GetValueAsList(WindlessMeanValuesKey) ?? new List<string>();
+                if (windlessNoiseLevels.Count > 0)
                 {
                     savedWindlessNoiseLevels.AddRange(windlessNoiseLevels);
                     _sharedPreference.SetValueAsList(WindlessMeanValuesKey, savedWindlessNoiseLevels);
                 }
 
-                var savedWindnoiseNoiseLevels = _sharedPreference.GetValueAsList(WindnoiseMeanValuesKey);
-                if (null != savedWindnoiseNoiseLevels && savedWindnoiseNoiseLevels.Count > 0)
+                var savedWindnoiseNoiseLevels = _sharedPreference.GetValueAsList(WindnoiseMeanValuesKey) ?? new List<string>();
+                if (windnoiseNoiseLevels.Count > 0)
                 {
                     savedWindnoiseNoiseLevels.AddRange(windnoiseNoiseLevels);
                     _sharedPreference.SetValueAsList(WindnoiseMeanValuesKey, savedWindnoiseNoiseLevels);
