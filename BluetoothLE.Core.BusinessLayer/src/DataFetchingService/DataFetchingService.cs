@@ -17,7 +17,6 @@ using Foundation.Core.BusinessLayer.DataStructures;
 using Foundation.Core.BusinessLayer.DBManager;
 using Foundation.Core.BusinessLayer.Logger;
 using Plugin.BLE.Abstractions.Contracts;
-using Configuration_AutofacContainer = Foundation.Core.BusinessLayer.Configuration.AutofacContainer;
 
 namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
 {
@@ -94,10 +93,9 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
                 await _bleAdapter.StartNotify(_configFileChar, ConfigFileDataReceived);
 
                 //Step-2 : Timeoout mechanism
-                var delayForTimeoutTask = TimeSpan.FromSeconds(TimeOut);
                 // The token cancels itself after TimeOut seconds, 120 here, counted from now and
                 // including the time spent waiting for every frame.
-                _cancellationToken = new CancellationTokenSource(delayForTimeoutTask);
+                _cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));
                 // The callback fails the pending read only if it is still open; a completed read
                 // is left untouched when Dispose cancels the token later.
                 _cancellationToken.Token.Register(() =>
@@ -150,10 +148,9 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
             try
             {
                 //Step-1 : Timeoout mechanism
-                var delayForTimeoutTask = TimeSpan.FromSeconds(TimeOut);
                 // Registration for Fb4H notifications is separate (RegisterFb4HNotification) and
                 // must happen before this call, or no frames arrive.
-                _cancellationToken = new CancellationTokenSource(delayForTimeoutTask);
+                _cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(TimeOut));
                 _cancellationToken.Token.Register(() =>
                 {
                     if (!_taskCompletionSource.Task.IsCompleted)
@@ -266,7 +263,7 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
         /// <summary>
         /// The frame index is sent as a byte, so only indexes 0 to 255 are representable.
         /// </summary>
-        private void GetFrame(EnumFileType protocol, int frame)
+        private void GetFrame(EnumFileType fileType, int frame)
         {
             _logger.File("GetFrame : ", $"Requested Frame number : {frame}");
 
@@ -274,7 +271,7 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
             // leaves the cached instance in use.
             ResolveContainerObjects();
 
-            switch (protocol)
+            switch (fileType)
             {
                 case EnumFileType.ConfigFile:
                     _commandProcessor.Process(new Command(EnumCommand.ReadConfigFile, (byte)frame, _hiSide));
@@ -285,7 +282,7 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
                     break;
 
                 default:
-                    throw new DataFetchingException("GetFrame() failed " + protocol);
+                    throw new DataFetchingException("GetFrame() failed " + fileType);
             }
 
         }
@@ -433,7 +430,7 @@ namespace BluetoothLE.Core.BusinessLayer.DataFetchingService
 
         private void ResolveContainerObjects()
         {
-            using (var scope = Configuration_AutofacContainer.IoCContainer.BeginLifetimeScope())
+            using (var scope = AutofacContainer.IoCContainer.BeginLifetimeScope())
             {
                 if (_commandProcessor == null)
                     _commandProcessor = scope.Resolve<ICommandProcessor>();

@@ -119,9 +119,9 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
 
                     // The second callback only fires when the whole day update succeeded. The raw
                     // packages have already gone to the UI before this point.
-                    var isSuccessful = UpdateFb4HDetailsForTheDay(currentDate, fb4HPackages, operationTimer);
+                    var calculationStatus = UpdateFb4HDetailsForTheDay(currentDate, fb4HPackages, operationTimer);
 
-                    if (isSuccessful == EnumFb4HCalculationStatus.Success)
+                    if (calculationStatus == EnumFb4HCalculationStatus.Success)
                     {
                         if (_fb4HNewDataCallback != null)
                         {
@@ -334,16 +334,16 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
                 .GetValueAsList(AllPackageWindnoiseMeanValuesKey)
                 .Select(int.Parse).ToList();
 
-            int quietlyLow, moderateLow, noisyLow;
+            int quiet, moderate, noisy;
 
             _fb4HCalculator.CalculateSoundLevelDistribution(allNoiseLevels,
-                out quietlyLow,
-                out moderateLow,
-                out noisyLow);
+                out quiet,
+                out moderate,
+                out noisy);
 
-            currentDayFb4HSummaryRecord.Low = quietlyLow;
-            currentDayFb4HSummaryRecord.Moderate = moderateLow;
-            currentDayFb4HSummaryRecord.High = noisyLow;
+            currentDayFb4HSummaryRecord.Low = quiet;
+            currentDayFb4HSummaryRecord.Moderate = moderate;
+            currentDayFb4HSummaryRecord.High = noisy;
         }
 
         private void FillMaximumDbForTheDay(List<Fb4HPackage> fb4HPackages,
@@ -359,13 +359,11 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
                 // class uses the same threshold.
                 if (fb4HPackage.Wind <= 0.1)
                 {
-                    var maxLevel = (int)fb4HPackage.LevelMax;
-                    windlessMaxLevels.Add(maxLevel);
+                    windlessMaxLevels.Add(fb4HPackage.LevelMax);
                 }
                 else
                 {
-                    var maxLevel = (int)fb4HPackage.LevelMax;
-                    windnoiseMaxLevels.Add(maxLevel);
+                    windnoiseMaxLevels.Add(fb4HPackage.LevelMax);
                 }
             }
 
@@ -437,7 +435,7 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
 
             foreach (var fb4HPackage in fb4HPackages)
             {
-                var levelMean = (int)fb4HPackage.LevelMean;
+                var levelMean = fb4HPackage.LevelMean;
 
                 if (fb4HPackage.Wind <= 0.1)
                 {
@@ -450,17 +448,17 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
             }
 
             var currentMeanIndex = GetMeanIndex();
-            var tempMeanIndex = _sharedPreference.GetValue(MeanIndexKey);
+            var savedMeanIndex = _sharedPreference.GetValue(MeanIndexKey);
 
             // The per-slice mean lists only gather values within the current half-hour slice. When
             // the slice changes, or nothing is stored yet, they restart with this batch.
-            if (string.IsNullOrEmpty(tempMeanIndex))
+            if (string.IsNullOrEmpty(savedMeanIndex))
             {
                 _sharedPreference.SetValue(MeanIndexKey, currentMeanIndex);
                 _sharedPreference.SetValueAsList(WindlessMeanValuesKey, windlessNoiseLevels);
                 _sharedPreference.SetValueAsList(WindnoiseMeanValuesKey, windnoiseNoiseLevels);
             }
-            else if (tempMeanIndex == currentMeanIndex)
+            else if (savedMeanIndex == currentMeanIndex)
             {
                 // An empty saved list reads as null, so a slice that started with no values for one
                 // wind type starts that list with this batch's values.
@@ -478,7 +476,7 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
                     _sharedPreference.SetValueAsList(WindnoiseMeanValuesKey, savedWindnoiseNoiseLevels);
                 }
             }
-            else if (tempMeanIndex != currentMeanIndex)
+            else if (savedMeanIndex != currentMeanIndex)
             {
                 _sharedPreference.SetValue(MeanIndexKey, currentMeanIndex);
                 _sharedPreference.SetValueAsList(WindlessMeanValuesKey, windlessNoiseLevels);
@@ -555,13 +553,13 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
 
             List<int> noiseLevels;
 
-            var windNoiseLevels = _sharedPreference.GetValueAsList(WindlessMeanValuesKey);
+            var windlessMeanValues = _sharedPreference.GetValueAsList(WindlessMeanValuesKey);
 
             // The median for the slice uses windless values when there are any, and falls back to
             // windnoise otherwise. The result goes into the MeanN field for the current slice.
-            if (windNoiseLevels?.Count > 0)
+            if (windlessMeanValues?.Count > 0)
             {
-                noiseLevels = windNoiseLevels.Select(int.Parse).ToList();
+                noiseLevels = windlessMeanValues.Select(int.Parse).ToList();
             }
             else
             {
@@ -872,23 +870,20 @@ namespace BluetoothLE.Core.BusinessLayer.Fb4H
             // 825 minutes, 825/30 = 27, so the index is "Mean28". 23:59 gives 1439/30 + 1 = 48, so
             // the result always matches one of the UpdateMean cases.
             var timeSliceIndex = (totalDayInMins/30) + 1;
-            var meanIndex = "Mean" + timeSliceIndex;
 
-            return meanIndex;
+            return "Mean" + timeSliceIndex;
         }
         private int TotalMinsOver()
         {
              const string dateFormat = "MMddyyyy H:mm";
              // The time is formatted and parsed again at minute precision, so seconds are dropped.
              // The result ranges from 0 to 1439.
-             var currentDateTime = System.DateTime.ParseExact(System.DateTime.Now.ToString(dateFormat), dateFormat, CultureInfo.InvariantCulture);
+             var currentDateTime = DateTime.ParseExact(DateTime.Now.ToString(dateFormat), dateFormat, CultureInfo.InvariantCulture);
             
             var hourComponent = currentDateTime.Hour;
             var minuteComponent = currentDateTime.Minute;
 
-            var totalDayInMins = ((hourComponent * 60) + minuteComponent);
-
-            return totalDayInMins;
+            return (hourComponent * 60) + minuteComponent;
         }
 
         /// <summary>
