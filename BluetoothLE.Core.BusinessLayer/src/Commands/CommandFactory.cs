@@ -2,7 +2,6 @@ using BluetoothLE.Core.BusinessLayer.Manager;
 using Foundation.Core.BusinessLayer.Configuration;
 using Foundation.Core.BusinessLayer.Commands;
 using BluetoothLE.Core.BusinessLayer.Configuration;
-using ICommand = Foundation.Core.BusinessLayer.Commands.ICommand;
 
 namespace BluetoothLE.Core.BusinessLayer.Commands
 {

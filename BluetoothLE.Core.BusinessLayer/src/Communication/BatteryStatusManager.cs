@@ -152,15 +152,15 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         {
             try
             {
-                var battery = GetEarSide(hiId);
+                var earSide = GetEarSide(hiId);
                 int batteryLevel = _bleAnswerParser.Parse(charactersticUuid, data);
-                if (_batteryStatusDictionary.ContainsKey(battery))
+                if (_batteryStatusDictionary.ContainsKey(earSide))
                 {
-                    _batteryStatusDictionary[battery] = batteryLevel;
+                    _batteryStatusDictionary[earSide] = batteryLevel;
                 }
                 else
                 {
-                    _batteryStatusDictionary.Add(battery, batteryLevel);
+                    _batteryStatusDictionary.Add(earSide, batteryLevel);
                 }
                 _bleNotificationManager.NotifyUi(charactersticUuid, _batteryStatusDictionary);
             }

@@ -108,7 +108,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                         _logger.File(LogTag, "*--Connection try count--" + connectionTry + "--failed--*");
                     }
                 }
-            } while ((connectionTry < maxConnectionTry));
+            } while (connectionTry < maxConnectionTry);
 
             _logger.File(LogTag, "*--Connection is unsuccessful with the device : " + device.Name + "--device id : " + device.Id + "--after 6 attempts --*");
             return false;
@@ -147,7 +147,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         public async Task<IList<IDevice>> GetDevices(Guid[] guids = null, int hiScanDuration = 0)
         {
             IList<IDevice> devices = new List<IDevice>();
-            if ((0 == hiScanDuration))
+            if (0 == hiScanDuration)
             {
                 if (EnumPlatform.Android == AppData.ApplicationPlatform)
                 {
@@ -272,7 +272,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
             {
                 throw new BluetoothLeException("InvalidOperationException occured in Read() ", ioe);
             }
-            catch (Plugin.BLE.Abstractions.Exceptions.CharacteristicReadException cre)
+            catch (CharacteristicReadException cre)
             {
                 throw new BluetoothLeException("CharacteristicReadException occured in Read() ", cre);
             }
@@ -438,10 +438,8 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
         {
             try
             {
-                IList<IDevice> discoveredDevices = new List<IDevice>();
                 Guid[] guid = { Guid.Parse(HiInformation.TaltalinHiServiceV5), Guid.Parse(HiInformation.TaltalinHiServiceV6) };
-                discoveredDevices = _adapter.GetSystemConnectedOrPairedDevices(guid);
-                return discoveredDevices;
+                return _adapter.GetSystemConnectedOrPairedDevices(guid);
             }
             catch (ArgumentNullException ane)
             {
@@ -587,9 +585,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
             }
             // The dashes are removed and the string lowercased so it has the same form as the hex
             // string built above.
-            var result = "7D74F4BD-C74A-4431-862C-CCE884371592".Replace("-", "").ToLower().Equals(builder.ToString());
-
-            return result;
+            return "7D74F4BD-C74A-4431-862C-CCE884371592".Replace("-", "").ToLower().Equals(builder.ToString());
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
 
             ResolveContainerObjects();
         }
-        public async Task<bool> ExecuteCommand(Foundation.Core.BusinessLayer.Commands.ICommand command)
+        public async Task<bool> ExecuteCommand(ICommand command)
         {
             // Holds the result of the last device handled; isAnyDeviceFailed keeps a failure on
             // any side, so with both sides paired a success on the right does not hide a failure

@@ -130,7 +130,6 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                 if (isPollingAllowed)
                 {
                     CancellationTokenSource tokenSource = new CancellationTokenSource();
-                    var token = tokenSource.Token;
 
                     // StartNew with an async lambda returns at the first await, so exceptions
                     // inside only reach the inner catch, never the outer one.
@@ -222,7 +221,7 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                             // all later polling.
                             _isPollingTaskRunning = false;
                         }
-                    }, token);
+                    }, tokenSource.Token);
                 }
             }
             catch (TaskCanceledException)
@@ -480,8 +479,8 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
 
                             if (_pairedHis.RightHi != null)
                             {
-                                var response1 = await _bleAdapter.Connect(_pairedHis.RightHi, false);
-                                response = response || response1;
+                                var rightHiResponse = await _bleAdapter.Connect(_pairedHis.RightHi, false);
+                                response = response || rightHiResponse;
                             }
                         }
                         else
@@ -676,9 +675,8 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                     if (EnumBlePairingStatus.PairingSuccess == pairingStatus)
                     {
                         _configurationManager.AppMode = EnumAppMode.Rf;
-                        EnumBleConnectionState connectionState = EnumBleConnectionState.RfModeConnected;
                         _aadManager.StartAad();
-                        NotifyConnectionChangeToUi(connectionState);
+                        NotifyConnectionChangeToUi(EnumBleConnectionState.RfModeConnected);
                         _logger.Log(LogTag, "Foreground Reconnection is successful");
                     }
                     else if (EnumBlePairingStatus.FirmwareValidationFailed == pairingStatus)
@@ -707,9 +705,8 @@ namespace BluetoothLE.Core.BusinessLayer.Communication
                     if (EnumBlePairingStatus.PairingSuccess == blePairingStatus)
                     {
                         _configurationManager.AppMode = EnumAppMode.Rf;
-                        EnumBleConnectionState connectionState = EnumBleConnectionState.RfModeConnected;
                         _aadManager.StartAad();
-                        NotifyConnectionChangeToUi(connectionState);
+                        NotifyConnectionChangeToUi(EnumBleConnectionState.RfModeConnected);
                         _logger.Log(LogTag, "Background Reconnection is successful");
                     }
                     else if (EnumBlePairingStatus.FirmwareValidationFailed == blePairingStatus)

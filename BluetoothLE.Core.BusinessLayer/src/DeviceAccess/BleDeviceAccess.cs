@@ -4,7 +4,6 @@ using BluetoothLE.Core.BusinessLayer.Communication;
 using Foundation.Core.BusinessLayer.CommandProcessor;
 using Foundation.Core.BusinessLayer.Commands;
 using Foundation.Core.BusinessLayer.Configuration;
-using CommandId = Foundation.Core.BusinessLayer.Commands.EnumCommand;
 using System.Collections.Generic;
 
 using BluetoothLE.Core.BusinessLayer.PairingManager;
@@ -53,7 +52,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendAadCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdAad, value);
+            var aadCommand = new Command(EnumCommand.CmdAad, value);
             _commandProcessor.Process(aadCommand);
         }
 
@@ -66,8 +65,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // Acoustic pairing is sent to a single ear and forced into EnumAppMode.Acoustic, so
             // the command processor does not pick the mode for this command.
-            var aadCommand = new Command(CommandId.CmdAcousticPairing, value, hiSide, EnumAppMode.Acoustic);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdAcousticPairing, value, hiSide, EnumAppMode.Acoustic);
+            _commandProcessor.Process(command);
         }
 
         /// <summary>
@@ -76,8 +75,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendIZoomCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdIZoom, value);
-            _commandProcessor.Process(aadCommand); 
+            var command = new Command(EnumCommand.CmdIZoom, value);
+            _commandProcessor.Process(command); 
         }
 
         /// <summary>
@@ -87,8 +86,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="soundIndicator">True of false</param>
         public void SendProgramCommand(byte value, SoundIndicator soundIndicator)
         {
-            var aadCommand = new Command(CommandId.CmdProgram, value, soundIndicator);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdProgram, value, soundIndicator);
+            _commandProcessor.Process(command);
             // The value is stored only after Process returns, so if Process throws, the stored
             // program stays unchanged and keeps matching the last program that was sent.
             _commandPersistence.SaveProgramValue(value);
@@ -100,8 +99,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="cmdId">Command Id</param>
         public void SendSlnfCommand(byte cmdId)
         {
-            var aadCommand = new Command(cmdId, CommandId.CmdSlnf);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(cmdId, EnumCommand.CmdSlnf);
+            _commandProcessor.Process(command);
         }
 
         /// <summary>
@@ -110,8 +109,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="cmdId">Command Id</param>
         public void SendReceiverMuteCommand(byte cmdId)
         {
-            var aadCommand = new Command(CommandId.CmdReceiverMute, cmdId);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdReceiverMute, cmdId);
+            _commandProcessor.Process(command);
             // Process runs before Save, so a throw from Process leaves the previously stored mute
             // value in place.
             _commandPersistence.SaveReceiverMuteValue(cmdId);
@@ -123,8 +122,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="cmdId">Command Id</param>
         public void SendReceiverMuteCommand(byte cmdId, EnumEarSide hiSide)
         {
-            var aadCommand = new Command(CommandId.CmdReceiverMute, cmdId, hiSide);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdReceiverMute, cmdId, hiSide);
+            _commandProcessor.Process(command);
             // The value is stored per ear, as the per-ear volume is, so a call for the other ear
             // keeps this ear's stored value.
             _commandPersistence.SaveReceiverMuteValue(cmdId, hiSide);
@@ -136,8 +135,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendVolumeCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdVolume, value);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdVolume, value);
+            _commandProcessor.Process(command);
             // This overload stores the volume with no side. The per-ear overload below keeps a
             // separate value for each ear through SaveVolumeValue(value, hiSide).
             _commandPersistence.SaveVolumeValue(value);
@@ -149,8 +148,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendVolumeCommand(byte value, EnumEarSide hiSide)
         {
-            var aadCommand = new Command(CommandId.CmdVolume, value, hiSide);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdVolume, value, hiSide);
+            _commandProcessor.Process(command);
             // Both the command and the stored value carry the ear side, so each ear's volume is
             // kept apart. The same pattern is used for tinnitus volume.
             _commandPersistence.SaveVolumeValue(value, hiSide);
@@ -162,8 +161,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendTinnitusVolumeCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdTinnitusVolume, value);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdTinnitusVolume, value);
+            _commandProcessor.Process(command);
             // This stores the tinnitus volume with no side, matching the overload that is sent to
             // both devices.
             _commandPersistence.SaveTinnitusVolumeValue(value);
@@ -175,8 +174,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendTinnitusVolumeCommand(byte value, EnumEarSide hiSide)
         {
-            var aadCommand = new Command(CommandId.CmdTinnitusVolume, value, hiSide);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdTinnitusVolume, value, hiSide);
+            _commandProcessor.Process(command);
             // The ear side goes to both the device and the store, so each ear's tinnitus volume is
             // saved separately.
             _commandPersistence.SaveTinnitusVolumeValue(value, hiSide);
@@ -188,8 +187,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendSoundControlCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdSoundControl, value);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdSoundControl, value);
+            _commandProcessor.Process(command);
             // The sound control value is saved only after it has been processed, so a throw leaves
             // the previous value stored.
             _commandPersistence.SaveSoundControlValue(value);
@@ -201,8 +200,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Command Id</param>
         public void SendCrossVolumeControlCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdCrossControl, value);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdCrossControl, value);
+            _commandProcessor.Process(command);
             // Cross control is stored in its own slot, separate from the volume and sound control
             // values.
             _commandPersistence.SaveCrossControlValue(value);
@@ -214,8 +213,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Mode value 0-1</param>
         public void SendRfOpModeCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdRfOpMode, value);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdRfOpMode, value);
+            _commandProcessor.Process(command);
         }
 
         /// <summary>
@@ -224,7 +223,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         public void SendRfOffCommand()
         {
             // RF off is the only command here that carries no payload byte.
-            var rfOff = new Command(CommandId.CmdRfOff);
+            var rfOff = new Command(EnumCommand.CmdRfOff);
             _commandProcessor.Process(rfOff);
         }
 
@@ -236,8 +235,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // This overload forces the command mode, unlike the one-argument version, which leaves
             // the choice to the command processor.
-            var aadCommand = new Command(CommandId.CmdRfOpMode, value, forceCommandMode);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdRfOpMode, value, forceCommandMode);
+            _commandProcessor.Process(command);
         }
 
         /// <summary>
@@ -249,7 +248,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // The request type and the device handle are sent as two separate bytes, and both go
             // to the one ear given by hiSide.
-            var bondedDeviceRequest = new Command(CommandId.CmdBondedDevices, requestType, deviceHandle, hiSide);
+            var bondedDeviceRequest = new Command(EnumCommand.CmdBondedDevices, requestType, deviceHandle, hiSide);
             _commandProcessor.Process(bondedDeviceRequest);
         }
 
@@ -259,7 +258,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendLowBatteryIntervalCommand(byte value)
         {
-            var command = new Command(CommandId.CmdLowBatteryInterval, value);
+            var command = new Command(EnumCommand.CmdLowBatteryInterval, value);
             _commandProcessor.Process(command);
             // Of the system sound settings, only the low battery interval is persisted. The
             // enable, play and loudness commands are sent without being saved.
@@ -275,7 +274,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // The sound id comes first and its state second, so swapping the two arguments would
             // target the wrong sound.
-            var command = new Command(CommandId.CmdEnableSound, systemSound, enable);
+            var command = new Command(EnumCommand.CmdEnableSound, systemSound, enable);
             _commandProcessor.Process(command);
         }
 
@@ -285,7 +284,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="systemSound">Id of the system sound</param>
         public void SendPlaySystemSoundCommand(byte systemSound)
         {
-            var command = new Command(CommandId.CmdPlaySound, systemSound);
+            var command = new Command(EnumCommand.CmdPlaySound, systemSound);
             _commandProcessor.Process(command);
         }
 
@@ -295,7 +294,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendSystemSoundLoudnessCommand(byte value)
         {
-            var command = new Command(CommandId.CmdSystemSoundLoudness, value);
+            var command = new Command(EnumCommand.CmdSystemSoundLoudness, value);
             _commandProcessor.Process(command);
         }
 
@@ -307,7 +306,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendSystemSoundLoudnessCommand(byte value, EnumEarSide hiSide)
         {
-            var command = new Command(CommandId.CmdSystemSoundLoudness, value, hiSide);
+            var command = new Command(EnumCommand.CmdSystemSoundLoudness, value, hiSide);
             // The per-ear loudness is sent only to the given ear and is never persisted.
             _commandProcessor.Process(command);
         }
@@ -318,7 +317,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendNeleCommand(byte value)
         {
-            var command = new Command(CommandId.CmdNele, value);
+            var command = new Command(EnumCommand.CmdNele, value);
             _commandProcessor.Process(command);
         }
         
@@ -328,7 +327,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendTvBoxStreamingCommand(byte value)
         {
-            var command = new Command(CommandId.CmdTvBoxStream, value);
+            var command = new Command(EnumCommand.CmdTvBoxStream, value);
             _commandProcessor.Process(command);
         }
 
@@ -344,7 +343,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // The mute state is sent with the volume in the same command, so the device gets the
             // volume and the mute state together in one send.
-            var command = new Command(CommandId.CmdObleVolume, value, muteStat);
+            var command = new Command(EnumCommand.CmdObleVolume, value, muteStat);
             _commandProcessor.Process(command);
         }
 
@@ -354,7 +353,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">EnumPhoneClipMicState Mute State </param>
         public void SendMicMuteCommand(byte value)
         {
-            var command = new Command(CommandId.CmdMicMute, value);
+            var command = new Command(EnumCommand.CmdMicMute, value);
             _commandProcessor.Process(command);
         }
 
@@ -365,7 +364,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="hiSide">Ear Side Left or Right</param>
         public void SendBatteryStatusCommand(byte value, EnumEarSide hiSide)
         {
-            var command = new Command(value, hiSide, CommandId.VibrateOnGetBatteryStatus);
+            var command = new Command(value, hiSide, EnumCommand.VibrateOnGetBatteryStatus);
             _commandProcessor.Process(command);
         }
         /// <summary>
@@ -374,8 +373,8 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         /// <param name="value">Value of the command</param>
         public void SendPowerOnDelayCommand(byte value)
         {
-            var oCommand = new Command(CommandId.CmdPowerOnDelay, value);
-            _commandProcessor.Process(oCommand);
+            var command = new Command(EnumCommand.CmdPowerOnDelay, value);
+            _commandProcessor.Process(command);
         }
 
         public bool GetBleState()
@@ -386,9 +385,9 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
 
         public void SendRfKeepAliveCommand(byte value)
         {
-            var aadCommand = new Command(CommandId.CmdKeepAlive, value);
+            var command = new Command(EnumCommand.CmdKeepAlive, value);
             // The keep-alive value is sent as given and is not persisted.
-            _commandProcessor.Process(aadCommand);
+            _commandProcessor.Process(command);
         }
 
         public void SendFourBandEqualizerCommand(IDictionary<EnumFourBandEqualizer, int> fourBand, EnumEarSide earSide)
@@ -396,16 +395,16 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
             // The whole band dictionary is handed to the command, and each call targets a single
             // ear. Bands that are not in the dictionary are passed on as they are, and nothing
             // here fills them in.
-            var aadCommand = new Command(CommandId.CmdFourBandEq, fourBand, earSide);
-            _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdFourBandEq, fourBand, earSide);
+            _commandProcessor.Process(command);
         }
 
         public void SendPhoneClipRemoteMicCommand(EnumPhoneClipRemoteMicState phoneClipRemoteMicstate)
         {
             // The enum is cast to a byte, so its underlying values must fit in 0-255 and match
             // what the device expects.
-            var aadCommand = new Command(CommandId.CmdPhoneClipRemoteMic, (byte)phoneClipRemoteMicstate);
-           _commandProcessor.Process(aadCommand);
+            var command = new Command(EnumCommand.CmdPhoneClipRemoteMic, (byte)phoneClipRemoteMicstate);
+           _commandProcessor.Process(command);
         }
         /// <summary>
         ///  Wake forced off command (Standby)
@@ -414,7 +413,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // Standby takes no ear side, unlike the wake-up command, which is addressed to one
             // ear.
-            var command = new Command(CommandId.WakeForcedOff, value);
+            var command = new Command(EnumCommand.WakeForcedOff, value);
             _commandProcessor.Process(command);
         }
         /// <summary>
@@ -426,7 +425,7 @@ namespace BluetoothLE.Core.BusinessLayer.DeviceAccess
         {
             // Wake-up is addressed to one ear, so to wake both devices you call it once for each
             // side.
-            var command = new Command(value, hiSide, CommandId.WakeForcedOn);
+            var command = new Command(value, hiSide, EnumCommand.WakeForcedOn);
             _commandProcessor.Process(command);
         }
     };
