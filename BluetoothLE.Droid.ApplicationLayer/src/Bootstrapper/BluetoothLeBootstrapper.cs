@@ -10,8 +10,6 @@ using BluetoothLE.Droid.ApplicationLayer.Communication;
 using BluetoothLE.Droid.ApplicationLayer.Manager;
 using BluetoothLE.Droid.ApplicationLayer.PairingManager;
 using Foundation.Core.BusinessLayer.Configuration;
-using Console = System.Console;
-using Environment = System.Environment;
 
 namespace BluetoothLE.Droid.ApplicationLayer.Bootstrapper
 {

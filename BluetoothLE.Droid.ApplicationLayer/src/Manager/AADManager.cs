@@ -137,7 +137,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
 
             _googleApiClientManager.ClientConnectionSuspended += OnGoogleApiClientConnectionSuspended;
 
-            _googleApiClientManager.ClientDisConnected += OnGoogleApiClientConnectionFailed;
+            _googleApiClientManager.ClientConnectionFailed += OnGoogleApiClientConnectionFailed;
 
         }
 
@@ -247,7 +247,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
 
             // Three conditions are required: a config file, API level 21 or higher, and the Aad
             // flag in that file.
-            if (configFile != null && (int)Build.VERSION.SdkInt >= 21 && configFile.Aad)
+            if (configFile != null && Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop && configFile.Aad)
             {
 
                 return true;

@@ -77,16 +77,16 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
 
             ActivityRecognitionResult result = ActivityRecognitionResult.ExtractResult(intent);
 
-            DetectedActivity activityType = result.MostProbableActivity;
+            DetectedActivity detectedActivity = result.MostProbableActivity;
 
-            EnumActivityType activitiy = _aadManager.GetActivity(activityType.Type);
-
-
-            _aadManager.CurrentActivity = activitiy;
+            EnumActivityType activity = _aadManager.GetActivity(detectedActivity.Type);
 
 
+            _aadManager.CurrentActivity = activity;
 
-            _logger?.File(Tag, "Activity Detected : EnumActivity type = " + activitiy + " android activity type = " + activityType.Type);
+
+
+            _logger?.File(Tag, "Activity Detected : EnumActivity type = " + activity + " android activity type = " + detectedActivity.Type);
 
             _aadManager.RunAad(false);
 

@@ -15,7 +15,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
         {
             // The trigger time is on the elapsed-realtime clock, matching ElapsedRealtimeWakeup
             // below. For example, 30 seconds at an uptime of 1,000,000 ms gives 1,030,000.
-            long longTimeSpan = (long)timeSpan.TotalMilliseconds + SystemClock.ElapsedRealtime();
+            long triggerAtMillis = (long)timeSpan.TotalMilliseconds + SystemClock.ElapsedRealtime();
 
             var intentService = new Intent((Context)AppData.Context,typeof(BleBroadcastReceiver));
             intentService.SetAction(intentAction.ToString());
@@ -28,7 +28,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
             // versions use an alarm-clock entry instead, which also fires exactly but takes wall-clock time.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
-                alarm.SetExactAndAllowWhileIdle(AlarmType.ElapsedRealtimeWakeup, longTimeSpan, pendingIntent);
+                alarm.SetExactAndAllowWhileIdle(AlarmType.ElapsedRealtimeWakeup, triggerAtMillis, pendingIntent);
             }
             else
             {

@@ -4,7 +4,6 @@ using Android.Gms.Common.Apis;
 using Android.Gms.Location;
 using Android.OS;
 using Foundation.Core.BusinessLayer.Configuration;
-using parameters = Android.Gms.Common.Apis.GoogleApiClient;
 
 
 namespace BluetoothLE.Droid.ApplicationLayer.Manager
@@ -13,14 +12,14 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
     /// Wraps a single GoogleApiClient for activity recognition and re-raises its connection
     /// callbacks as .NET events.
     /// </summary>
-    public  class GoogleApiClientManager : Java.Lang.Object, parameters.IConnectionCallbacks, parameters.IOnConnectionFailedListener
+    public  class GoogleApiClientManager : Java.Lang.Object, GoogleApiClient.IConnectionCallbacks, GoogleApiClient.IOnConnectionFailedListener
     {
 
         private GoogleApiClient _apiClient;
 
         public event EventHandler ClientConnected;
 
-        public event EventHandler ClientDisConnected;
+        public event EventHandler ClientConnectionFailed;
 
         public event EventHandler ClientConnectionSuspended;
 
@@ -76,7 +75,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.Manager
         public void OnConnectionFailed(ConnectionResult result)
 
         {
-            ClientDisConnected?.Invoke(this, new EventArgs());
+            ClientConnectionFailed?.Invoke(this, new EventArgs());
 
         }
 

@@ -7,7 +7,6 @@ using Android.OS;
 using BluetoothLE.Droid.ApplicationLayer.Uitilities;
 using Foundation.Core.BusinessLayer.Configuration;
 using Java.Lang;
-using Console = System.Console;
 
 namespace BluetoothLE.Droid.ApplicationLayer.Manager
 {

@@ -242,8 +242,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.PairingManager
                 return EnumBlePairingStatus.AndroidBondFailed;
 
             SetHiRfStateFlag(true);
-            EnumBlePairingStatus status = await ConnectToHis(devicesTobePaired);
-            return status;
+            return await ConnectToHis(devicesTobePaired);
         }
 
         /**
@@ -322,8 +321,7 @@ namespace BluetoothLE.Droid.ApplicationLayer.PairingManager
 
                 // The using block disposes the token source only after the wait, so the callback
                 // stays registered for the whole bonding attempt.
-                var v = await tsBondingCompletionSource.Task;
-                return v;
+                return await tsBondingCompletionSource.Task;
             }
         }
 
