@@ -47,7 +47,7 @@ namespace Foundation.Droid.ApplicationLayer.Logger
 			// Every call moves output to a new numbered file, e.g. the second call gives
 			// PollingLogs2.txt.
 			_sharedFileName = "PollingLogs" + count + ".txt";
-			_filePath = Android.OS.Environment.GetExternalStoragePublicDirectory((SharedFolderName)) + "/" + _sharedFileName; ;
+			_filePath = Android.OS.Environment.GetExternalStoragePublicDirectory(SharedFolderName) + "/" + _sharedFileName;
 			var result = true;
 			var directory = Android.OS.Environment.GetExternalStoragePublicDirectory(SharedFolderName);
 			try

@@ -21,8 +21,7 @@ namespace Foundation.Droid.ApplicationLayer.Logger
             // "<ApplicationName>_LogFile.log", so each app keeps its own file.
             if (logFilePath == null)
             {
-                var logFileDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), AppData.ApplicationName + "_LogFile.log");
-                AppData.LogFilePath = logFileDirectory;
+                AppData.LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), AppData.ApplicationName + "_LogFile.log");
             }
             else
             {

@@ -35,8 +35,7 @@ namespace Foundation.Droid.ApplicationLayer.Manager
 			try
 			{
 				using var client = new WebClient();
-				var response = client.DownloadString(uri);
-				return response;
+				return client.DownloadString(uri);
 			}
 			catch (Exception ex)
 			{

@@ -55,8 +55,7 @@ namespace Foundation.Droid.ApplicationLayer.Utilities
         {
             _logger.File(LogTag, "Inside GetValue method.");
             GetSharedPreferences(AppData.Context);
-            var value = _preferences.GetString(key, string.Empty);
-            return value;
+            return _preferences.GetString(key, string.Empty);
         }
 
         /// <summary>
